@@ -179,8 +179,8 @@ namespace connectFedm
                     data.Add((int)result);
                 }
                 ReturnType dllReturnType = new ReturnType();
-                dllReturnType.Code = (int)result;
-                dllReturnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
+                dllReturnType.Code = data.FirstOrDefault(d => d != 0);
+                dllReturnType.Msg = (Reader.GetStatusText(dllReturnType.Code));
                 dllReturnType.Count = (count);
                 dllReturnType.Data = (data);
 
