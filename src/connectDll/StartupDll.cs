@@ -173,9 +173,9 @@ namespace connectFedm
             try
             {
                 count = listTagHandler.Count();
-                foreach (TH_Base o in listTagHandler)
+                foreach (TH_Base tagHandler in listTagHandler)
                 {
-                    result = ((TH_ISO15693_STM_ST25DVxxK)o).WritePassword(passwordNumber, password);
+                    result = ((TH_ISO15693_STM_ST25DVxxK)tagHandler).WritePassword(passwordNumber, password);
                     data.Add((int)result);
                 }
                 ReturnType dllReturnType = new ReturnType();
@@ -243,15 +243,15 @@ namespace connectFedm
                 Console.WriteLine("tagKey:{0}", tagKey);
                 Console.WriteLine(tagList[tagKey]);
                 uint outlen;
-                uint outback = tagList[tagKey].ReadMultipleBlocks(firstDataBlock, noOfDataBlocks, out outlen, out outData);
-                Console.WriteLine("outback:{0}", outback);
-                foreach (byte o1 in outData)
+                uint status = tagList[tagKey].ReadMultipleBlocks(firstDataBlock, noOfDataBlocks, out outlen, out outData);
+                Console.WriteLine("outback:{0}", status);
+                foreach (byte dataByte in outData)
                 {
-                    data.Add(o1);
+                    data.Add(dataByte);
                 }
                 Console.WriteLine("return");
                 ReturnType returnType = new ReturnType();
-                returnType.Code = (int)outback;
+                returnType.Code = (int)status;
                 returnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
                 returnType.Count = count;
                 returnType.Data = data;
@@ -276,10 +276,10 @@ namespace connectFedm
 
                 count = listTagHandler.Count();
 
-                uint outback = tagList[tagKey].WriteMultipleBlocks(firstDataBlock, noOfDataBlocks, 4, inData);
-                Console.WriteLine("outback:{0},firstDataBlock{1},noOfDataBlocks{2}", outback, firstDataBlock, noOfDataBlocks);
+                uint status = tagList[tagKey].WriteMultipleBlocks(firstDataBlock, noOfDataBlocks, 4, inData);
+                Console.WriteLine("outback:{0},firstDataBlock{1},noOfDataBlocks{2}", status, firstDataBlock, noOfDataBlocks);
                 ReturnType returnType = new ReturnType();
-                returnType.Code = (int)outback;
+                returnType.Code = (int)status;
                 returnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
                 returnType.Count = count;
                 returnType.Data = null;
@@ -309,12 +309,12 @@ namespace connectFedm
         {
             try
             {
-                int outback;
+                int status;
                 byte[] outRspData = new byte[0];
-                outback = ((TH_ISO15693)tagList[tagKey]).TransparentCommand(mode, rspBitLen, cmdRspDelay, eofPulseDelay, multGrids, reqDataExtWrite, out outRspData);
+                status = ((TH_ISO15693)tagList[tagKey]).TransparentCommand(mode, rspBitLen, cmdRspDelay, eofPulseDelay, multGrids, reqDataExtWrite, out outRspData);
                 TransparentType transparentType = new TransparentType();
                 transparentType.Msg = Reader.GetStatusText(Reader.GetLastStatus());
-                transparentType.Code = outback;
+                transparentType.Code = status;
                 transparentType.Count = tagList.Count();
                 transparentType.Data = outRspData;
 
