@@ -309,9 +309,8 @@ namespace connectFedm
         {
             try
             {
-                int status;
-                byte[] outRspData = new byte[0];
-                status = ((TH_ISO15693)tagList[tagKey]).TransparentCommand(mode, rspBitLen, cmdRspDelay, eofPulseDelay, multGrids, reqDataExtWrite, out outRspData);
+                byte[] outRspData;
+                int status = ((TH_ISO15693)tagList[tagKey]).TransparentCommand(mode, rspBitLen, cmdRspDelay, eofPulseDelay, multGrids, reqDataExtWrite, out outRspData);
                 TransparentType transparentType = new TransparentType();
                 transparentType.Msg = Reader.GetStatusText(Reader.GetLastStatus());
                 transparentType.Code = status;

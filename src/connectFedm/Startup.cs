@@ -17,18 +17,18 @@ namespace connectFedm
                 disConnect = new Func<object, Task<object>>((i) => Task.FromResult<object>(ISO15693.DisConnect())),
                 scan = new Func<object, Task<object>>((i) => Task.FromResult<object>(ISO15693.Scan())),
                 presentPassword = new Func<object, Task<object>>((i) => {
-                        string tagKey = (String)input.tagKey;
+                        string tagKey = input.tagKey;
                         byte passwordNumber = (byte)(input.passwordNumber);
-                        string password = (String)input.password;
+                        string password = input.password;
                         return Task.FromResult<object>(ISO15693.PresentPassword(tagKey, passwordNumber, password));
                 }),
                 writePassword = new Func<object, Task<object>>((i) => {
                         byte passwordNumber = (byte)(input.passwordNumber);
-                        string password = (String)input.password;
+                        string password = input.password;
                         return Task.FromResult<object>(ISO15693.WritePassword(passwordNumber, password));
                 }),
                 readMultipleBlocks = new Func<object, Task<object>>((i) => {
-                    string tagKey = (String)input.tagKey;
+                    string tagKey = input.tagKey;
                     uint firstDataBlock = (uint)(input.firstDataBlock);
                     uint noOfDataBlocks = (uint)(input.noOfDataBlocks);
                     Console.WriteLine(tagKey);
@@ -39,7 +39,7 @@ namespace connectFedm
                    
                 }),
                 writeMultipleBlocks = new Func<object, Task<object>>((i) => {
-                    string tagKey = (String)input.tagKey;
+                    string tagKey = input.tagKey;
                     uint firstDataBlock = (uint)(input.firstDataBlock);
                     uint noOfDataBlocks = (uint)(input.noOfDataBlocks);
                     int[] extWrBlockArr = ((object[])input.inData).Cast<int>().ToArray();
@@ -52,7 +52,7 @@ namespace connectFedm
                 }),
                
                 transparentCommand = new Func<object, Task<object>>((i) => {
-                    string tagKey = (String)input.tagKey;
+                    string tagKey = input.tagKey;
                     byte mode = (byte)(input.mode);
                     uint rspBitLen = (uint)(input.rspBitLen);
                     uint cmdRspDelay = (uint)(input.cmdRspDelay);
