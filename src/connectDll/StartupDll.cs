@@ -147,9 +147,9 @@ namespace connectFedm
 
                 ReturnType dllReturnType = new ReturnType();
                 dllReturnType.Code = (int)result;
-                dllReturnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
-                dllReturnType.Count = (1);
-                dllReturnType.Data = (data);
+                dllReturnType.Msg = Reader.GetStatusText(Reader.GetLastStatus());
+                dllReturnType.Count = 1;
+                dllReturnType.Data = data;
                 return dllReturnType;
             }
             catch (FeException e)
@@ -180,9 +180,9 @@ namespace connectFedm
                 }
                 ReturnType dllReturnType = new ReturnType();
                 dllReturnType.Code = data.FirstOrDefault(d => d != 0);
-                dllReturnType.Msg = (Reader.GetStatusText(dllReturnType.Code));
-                dllReturnType.Count = (count);
-                dllReturnType.Data = (data);
+                dllReturnType.Msg = Reader.GetStatusText(dllReturnType.Code);
+                dllReturnType.Count = count;
+                dllReturnType.Data = data;
 
                 return dllReturnType;
 
@@ -252,7 +252,7 @@ namespace connectFedm
                 Console.WriteLine("return");
                 ReturnType returnType = new ReturnType();
                 returnType.Code = (int)status;
-                returnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
+                returnType.Msg = Reader.GetStatusText(Reader.GetLastStatus());
                 returnType.Count = count;
                 returnType.Data = data;
                 return returnType;
@@ -280,7 +280,7 @@ namespace connectFedm
                 Console.WriteLine("outback:{0},firstDataBlock{1},noOfDataBlocks{2}", status, firstDataBlock, noOfDataBlocks);
                 ReturnType returnType = new ReturnType();
                 returnType.Code = (int)status;
-                returnType.Msg = (Reader.GetStatusText(Reader.GetLastStatus()));
+                returnType.Msg = Reader.GetStatusText(Reader.GetLastStatus());
                 returnType.Count = count;
                 returnType.Data = null;
                 return returnType;
@@ -324,7 +324,7 @@ namespace connectFedm
             {
                 TransparentType transparentType = new TransparentType();
                 transparentType.Code = e.ErrorCode;
-                transparentType.Msg = (FEDM.Core.ErrorCode.GetErrorText(e.ErrorCode));
+                transparentType.Msg = FEDM.Core.ErrorCode.GetErrorText(e.ErrorCode);
                 transparentType.Count = 0;
                 transparentType.Data = new byte[0];
                 return transparentType;
